@@ -1,0 +1,25 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using Microsoft.VisualC;
+
+namespace NativeInterop
+{
+	[NativeCppClass]
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	[MiscellaneousBits(64)]
+	[DebugInfoInPDB]
+	internal struct NativeHandle
+	{
+		[SpecialName]
+		public unsafe static void CopyFrom(NativeHandle* target, NativeHandle* source)
+		{
+			Module1.qr(target, source);
+		}
+
+		[SpecialName]
+		public unsafe static void Release(NativeHandle* handle)
+		{
+			Module1.qz(handle);
+		}
+	}
+}
