@@ -10,6 +10,8 @@ namespace NativeInterop
 	[DebugInfoInPDB]
 	internal struct NativeHandle
 	{
+		internal System.IntPtr m_handle;
+
 		[SpecialName]
 		public unsafe static void CopyFrom(NativeHandle* target, NativeHandle* source)
 		{

@@ -156,6 +156,14 @@ namespace NativeWifiLibrary
 
         unsafe protected global::NativeWifiLibrary.CNativeWifiWrapper* m_pNativeWifi;
 
+        private readonly WlanNotificationCallback m_callback; // kept alive for the native side as long as this object
+
+        public unsafe NativeWifiClass(WlanNotificationCallback callback)
+        {
+            m_callback = callback;
+            m_pNativeWifi = Module1.os(Marshal.GetFunctionPointerForDelegate(callback));
+        }
+
         [return: MarshalAs(UnmanagedType.U1)]
         private unsafe bool IsAvailable()
         {
@@ -277,7 +285,7 @@ namespace NativeWifiLibrary
         {
             _WLAN_CONNECTION_NOTIFICATION_DATA* ptr;
             _L2_NOTIFICATION_DATA* ptr2 = (_L2_NOTIFICATION_DATA*)((void*)pWlanNotificationData);
-            ptr = (_WLAN_CONNECTION_NOTIFICATION_DATA*)(*(int*)((byte*)ptr2 + 28));
+            ptr = (_WLAN_CONNECTION_NOTIFICATION_DATA*)ptr2->pData;
             global::NativeWifiLibrary.NativeWifiClass.WlanReasonCode result = (global::NativeWifiLibrary.NativeWifiClass.WlanReasonCode)(*(int*)((byte*)ptr + 560));
             return result;
         }
@@ -292,7 +300,7 @@ namespace NativeWifiLibrary
         public unsafe static void WlanGetPeerStatusInformation(ref byte[] arrMACAddress, ref bool bIsAuthorised, IntPtr pWlanNotificationData)
         {
             _L2_NOTIFICATION_DATA* ptr = (_L2_NOTIFICATION_DATA*)((void*)pWlanNotificationData);
-            _WLAN_HOSTED_NETWORK_DATA_PEER_STATE_CHANGE* ptr2 = (_WLAN_HOSTED_NETWORK_DATA_PEER_STATE_CHANGE*)(*(int*)((byte*)ptr + 28));
+            _WLAN_HOSTED_NETWORK_DATA_PEER_STATE_CHANGE* ptr2 = (_WLAN_HOSTED_NETWORK_DATA_PEER_STATE_CHANGE*)ptr->pData;
             switch (*(int*)((byte*)ptr2 + 20))
             {
                 case 1:
@@ -319,7 +327,7 @@ namespace NativeWifiLibrary
         {
             _WLAN_MSM_NOTIFICATION_DATA* ptr;
             _L2_NOTIFICATION_DATA* ptr2 = (_L2_NOTIFICATION_DATA*)((void*)pWlanNotificationData);
-            ptr = (_WLAN_MSM_NOTIFICATION_DATA*)(*(int*)((byte*)ptr2 + 28));
+            ptr = (_WLAN_MSM_NOTIFICATION_DATA*)ptr2->pData;
             global::NativeWifiLibrary.NativeWifiClass.WlanReasonCode result = (global::NativeWifiLibrary.NativeWifiClass.WlanReasonCode)(*(int*)((byte*)ptr + 576));
             return result;
         }
