@@ -1,5 +1,4 @@
 using System;
-using NativeWifiLibrary;
 using W = NativeWifiLibrary.NativeWifiClass;
 
 // What a hotspot program does with the library: share the connection through the hosted network.

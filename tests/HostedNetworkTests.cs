@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using NativeWifiLibrary;
 using Xunit;
 using W = NativeWifiLibrary.NativeWifiClass;
 

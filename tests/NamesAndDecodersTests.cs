@@ -1,5 +1,4 @@
 using System;
-using NativeWifiLibrary;
 using Xunit;
 using W = NativeWifiLibrary.NativeWifiClass;
 
