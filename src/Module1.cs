@@ -51,7 +51,7 @@ internal static unsafe class Module1
 		return p;
 	}
 
-	// CNativeWifiWrapper's destructor; bit 1 of flags deletes the object too
+	// CNativeWifiWrapper's destructor; flag 1 deletes the object too
 	internal static void ot(CNativeWifiWrapper* p, uint flags)
 	{
 		NativeHandle.Release(&p->m_hClient);
