@@ -1,6 +1,6 @@
 /* A plain stand-in for Windows' wlanapi.dll: the WLAN service and the computer's wireless adapter, which these
    machines lack. Built into libwlanapi.so, which Mono loads for DllImport("wlanapi.dll"). It exports just the
-   functions that Module1 calls, with Windows' signatures and 64-bit layouts. The adapters are the descriptions
+   functions that NativeMethods calls, with Windows' signatures and 64-bit layouts. The adapters are the descriptions
    in WLANAPI_ADAPTERS, separated by ';'. One hosted network serves the process; each change of its state calls
    the callbacks registered for hosted-network notifications. */
 #include <stdint.h>

@@ -15,13 +15,13 @@ namespace NativeInterop
 		[SpecialName]
 		public unsafe static void CopyFrom(NativeHandle* target, NativeHandle* source)
 		{
-			Module1.qr(target, source);
+			NativeMethods.CopyHandle(target, source);
 		}
 
 		[SpecialName]
 		public unsafe static void Release(NativeHandle* handle)
 		{
-			Module1.qz(handle);
+			NativeMethods.CloseHandle(handle);
 		}
 	}
 }

@@ -5,7 +5,7 @@ using NativeInterop;
 
 namespace NativeWifiLibrary
 {
-	// The native wrapper: one WLAN client session. Module1 holds its member functions.
+	// The native wrapper: one WLAN client session. NativeMethods holds its member functions.
 	[NativeCppClass]
 	[StructLayout(LayoutKind.Sequential)]
 	public struct CNativeWifiWrapper

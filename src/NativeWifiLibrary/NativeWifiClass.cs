@@ -161,7 +161,7 @@ namespace NativeWifiLibrary
         public unsafe NativeWifiClass(WlanNotificationCallback callback)
         {
             m_callback = callback;
-            m_pNativeWifi = Module1.os(Marshal.GetFunctionPointerForDelegate(callback));
+            m_pNativeWifi = NativeMethods.NewWrapper(Marshal.GetFunctionPointerForDelegate(callback));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -176,7 +176,7 @@ namespace NativeWifiLibrary
         {
             if (m_pNativeWifi != null)
             {
-                Module1.ot(m_pNativeWifi, 1u);
+                NativeMethods.DestroyWrapper(m_pNativeWifi, 1u);
                 m_pNativeWifi = null;
             }
         }
@@ -188,7 +188,7 @@ namespace NativeWifiLibrary
             if (!IsAvailable())
                 result = false;
             else
-                result = Module1.ph(m_pNativeWifi);
+                result = NativeMethods.Init(m_pNativeWifi);
             return result;
         }
 
@@ -198,7 +198,7 @@ namespace NativeWifiLibrary
             if (!IsAvailable())
                 return false;
             else
-                return Module1.pk(m_pNativeWifi);
+                return NativeMethods.GetNetworkInterfaceList(m_pNativeWifi);
         }
 
         public string GetCipherAlgorithmString(global::NativeWifiLibrary.NativeWifiClass.Dot11CipherAlgorithm nCipherAlgorithm)
@@ -338,7 +338,7 @@ namespace NativeWifiLibrary
             if (!IsAvailable())
                 return false;
             else
-                return Module1.qa(m_pNativeWifi);
+                return NativeMethods.InitHostedNetwork(m_pNativeWifi);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -347,7 +347,7 @@ namespace NativeWifiLibrary
             if (!IsAvailable())
                 return false;
             else
-                return Module1.qb(m_pNativeWifi);
+                return NativeMethods.GetHostedNetworkStatus(m_pNativeWifi);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -356,7 +356,7 @@ namespace NativeWifiLibrary
             if (!IsAvailable())
                 return false;
             else
-                return Module1.qc(m_pNativeWifi);
+                return NativeMethods.StartHostedNetwork(m_pNativeWifi);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -365,7 +365,7 @@ namespace NativeWifiLibrary
             if (!IsAvailable())
                 return false;
             else
-                return Module1.qd(m_pNativeWifi);
+                return NativeMethods.StopHostedNetwork(m_pNativeWifi);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -374,7 +374,7 @@ namespace NativeWifiLibrary
             if (!IsAvailable())
                 return false;
             else
-                return Module1.qe(m_pNativeWifi);
+                return NativeMethods.StartForceHostedNetwork(m_pNativeWifi);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -383,7 +383,7 @@ namespace NativeWifiLibrary
             if (!IsAvailable())
                 return false;
             else
-                return Module1.qf(m_pNativeWifi);
+                return NativeMethods.StopForceHostedNetwork(m_pNativeWifi);
         }
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)

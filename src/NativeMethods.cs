@@ -5,7 +5,7 @@ using NativeInterop;
 using NativeWifiLibrary;
 
 // The member functions of the native classes, and the wlanapi.dll functions that they call.
-internal static unsafe class Module1
+internal static unsafe class NativeMethods
 {
 	private const uint WLAN_API_VERSION_2_0 = 2;
 	private const uint WLAN_NOTIFICATION_SOURCE_ALL = 0xFFFF;
@@ -44,7 +44,7 @@ internal static unsafe class Module1
 	private static extern uint WlanHostedNetworkForceStop(IntPtr hClientHandle, int* pFailReason, IntPtr pvReserved);
 
 	// new CNativeWifiWrapper(pCallback)
-	internal static CNativeWifiWrapper* os(IntPtr pCallback)
+	internal static CNativeWifiWrapper* NewWrapper(IntPtr pCallback)
 	{
 		CNativeWifiWrapper* p = (CNativeWifiWrapper*)Marshal.AllocHGlobal(sizeof(CNativeWifiWrapper));
 		*p = new CNativeWifiWrapper { m_pCallback = pCallback };
@@ -52,7 +52,7 @@ internal static unsafe class Module1
 	}
 
 	// CNativeWifiWrapper's destructor; flag 1 deletes the object too
-	internal static void ot(CNativeWifiWrapper* p, uint flags)
+	internal static void DestroyWrapper(CNativeWifiWrapper* p, uint flags)
 	{
 		NativeHandle.Release(&p->m_hClient);
 		if (p->m_pInterfaceList != IntPtr.Zero)
@@ -62,7 +62,7 @@ internal static unsafe class Module1
 	}
 
 	// CNativeWifiWrapper::Init
-	internal static bool ph(CNativeWifiWrapper* p)
+	internal static bool Init(CNativeWifiWrapper* p)
 	{
 		uint dwVersion;
 		NativeHandle hClient;
@@ -73,7 +73,7 @@ internal static unsafe class Module1
 	}
 
 	// CNativeWifiWrapper::GetNetworkInterfaceList
-	internal static bool pk(CNativeWifiWrapper* p)
+	internal static bool GetNetworkInterfaceList(CNativeWifiWrapper* p)
 	{
 		if (p->m_pInterfaceList != IntPtr.Zero)
 			WlanFreeMemory(p->m_pInterfaceList);
@@ -82,14 +82,14 @@ internal static unsafe class Module1
 	}
 
 	// CNativeWifiWrapper::InitHostedNetwork
-	internal static bool qa(CNativeWifiWrapper* p)
+	internal static bool InitHostedNetwork(CNativeWifiWrapper* p)
 	{
 		int reason;
 		return WlanHostedNetworkInitSettings(p->m_hClient.m_handle, &reason, IntPtr.Zero) == 0;
 	}
 
 	// CNativeWifiWrapper::GetHostedNetworkStatus: true when the state is wlan_hosted_network_active
-	internal static bool qb(CNativeWifiWrapper* p)
+	internal static bool GetHostedNetworkStatus(CNativeWifiWrapper* p)
 	{
 		int* pStatus;
 		if (WlanHostedNetworkQueryStatus(p->m_hClient.m_handle, &pStatus, IntPtr.Zero) != 0)
@@ -100,41 +100,41 @@ internal static unsafe class Module1
 	}
 
 	// CNativeWifiWrapper::StartHostedNetwork
-	internal static bool qc(CNativeWifiWrapper* p)
+	internal static bool StartHostedNetwork(CNativeWifiWrapper* p)
 	{
 		int reason;
 		return WlanHostedNetworkStartUsing(p->m_hClient.m_handle, &reason, IntPtr.Zero) == 0;
 	}
 
 	// CNativeWifiWrapper::StopHostedNetwork
-	internal static bool qd(CNativeWifiWrapper* p)
+	internal static bool StopHostedNetwork(CNativeWifiWrapper* p)
 	{
 		int reason;
 		return WlanHostedNetworkStopUsing(p->m_hClient.m_handle, &reason, IntPtr.Zero) == 0;
 	}
 
 	// CNativeWifiWrapper::StartForceHostedNetwork
-	internal static bool qe(CNativeWifiWrapper* p)
+	internal static bool StartForceHostedNetwork(CNativeWifiWrapper* p)
 	{
 		int reason;
 		return WlanHostedNetworkForceStart(p->m_hClient.m_handle, &reason, IntPtr.Zero) == 0;
 	}
 
 	// CNativeWifiWrapper::StopForceHostedNetwork
-	internal static bool qf(CNativeWifiWrapper* p)
+	internal static bool StopForceHostedNetwork(CNativeWifiWrapper* p)
 	{
 		int reason;
 		return WlanHostedNetworkForceStop(p->m_hClient.m_handle, &reason, IntPtr.Zero) == 0;
 	}
 
 	// NativeHandle's copy
-	internal static void qr(NativeHandle* target, NativeHandle* source)
+	internal static void CopyHandle(NativeHandle* target, NativeHandle* source)
 	{
 		target->m_handle = source->m_handle;
 	}
 
 	// NativeHandle's destructor: closes the client handle
-	internal static void qz(NativeHandle* handle)
+	internal static void CloseHandle(NativeHandle* handle)
 	{
 		if (handle->m_handle != IntPtr.Zero)
 			WlanCloseHandle(handle->m_handle, IntPtr.Zero);
