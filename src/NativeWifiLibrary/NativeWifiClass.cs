@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace NativeWifiLibrary
 {
-    public class NativeWifiClass : System.IDisposable
+    public class NativeWifiClass : IDisposable
     {
         public enum Dot11AuthAlgorithm
         {
@@ -154,7 +154,7 @@ namespace NativeWifiLibrary
             WlanReasonCode_Success = 0,
         }
 
-        unsafe protected global::NativeWifiLibrary.CNativeWifiWrapper* m_pNativeWifi;
+        unsafe protected CNativeWifiWrapper* m_pNativeWifi;
 
         private readonly WlanNotificationCallback m_callback; // kept alive for the native side as long as this object
 
@@ -201,7 +201,7 @@ namespace NativeWifiLibrary
                 return NativeMethods.GetNetworkInterfaceList(m_pNativeWifi);
         }
 
-        public string GetCipherAlgorithmString(global::NativeWifiLibrary.NativeWifiClass.Dot11CipherAlgorithm nCipherAlgorithm)
+        public string GetCipherAlgorithmString(Dot11CipherAlgorithm nCipherAlgorithm)
         {
             string result;
             switch (nCipherAlgorithm)
@@ -227,7 +227,7 @@ namespace NativeWifiLibrary
             return result;
         }
 
-        public string GetAuthAlgorithmString(global::NativeWifiLibrary.NativeWifiClass.Dot11AuthAlgorithm nAuthAlgorithm)
+        public string GetAuthAlgorithmString(Dot11AuthAlgorithm nAuthAlgorithm)
         {
             string result;
             switch (nAuthAlgorithm)
@@ -257,43 +257,43 @@ namespace NativeWifiLibrary
             return result;
         }
 
-        public string GetBssTypeString(global::NativeWifiLibrary.NativeWifiClass.Dot11BssType nBssType)
+        public string GetBssTypeString(Dot11BssType nBssType)
         {
             string result;
-            if (nBssType == global::NativeWifiLibrary.NativeWifiClass.Dot11BssType.dot11_BSS_type_infrastructure)
+            if (nBssType == Dot11BssType.dot11_BSS_type_infrastructure)
                 result = "ESS";
             else
                 result = "IBSS";
             return result;
         }
 
-        public unsafe static global::NativeWifiLibrary.NativeWifiClass.WlanNotificationSource GetWlanNotificationSource(IntPtr pWlanNotificationData)
+        public unsafe static WlanNotificationSource GetWlanNotificationSource(IntPtr pWlanNotificationData)
         {
             _L2_NOTIFICATION_DATA* ptr = (_L2_NOTIFICATION_DATA*)((void*)pWlanNotificationData);
-            global::NativeWifiLibrary.NativeWifiClass.WlanNotificationSource result = (global::NativeWifiLibrary.NativeWifiClass.WlanNotificationSource)(*(int*)((void*)ptr));
+            WlanNotificationSource result = (WlanNotificationSource)ptr->NotificationSource;
             return result;
         }
 
-        public unsafe static global::NativeWifiLibrary.NativeWifiClass.WlanNotificationACMCode GetWlanNotificationACMCode(IntPtr pWlanNotificationData)
+        public unsafe static WlanNotificationACMCode GetWlanNotificationACMCode(IntPtr pWlanNotificationData)
         {
             _L2_NOTIFICATION_DATA* ptr = (_L2_NOTIFICATION_DATA*)((void*)pWlanNotificationData);
-            global::NativeWifiLibrary.NativeWifiClass.WlanNotificationACMCode result = (global::NativeWifiLibrary.NativeWifiClass.WlanNotificationACMCode)(*(int*)((byte*)ptr + 4));
+            WlanNotificationACMCode result = (WlanNotificationACMCode)ptr->NotificationCode;
             return result;
         }
 
-        public unsafe static global::NativeWifiLibrary.NativeWifiClass.WlanReasonCode GetWlanNotificationReasonCode(IntPtr pWlanNotificationData)
+        public unsafe static WlanReasonCode GetWlanNotificationReasonCode(IntPtr pWlanNotificationData)
         {
             _WLAN_CONNECTION_NOTIFICATION_DATA* ptr;
             _L2_NOTIFICATION_DATA* ptr2 = (_L2_NOTIFICATION_DATA*)((void*)pWlanNotificationData);
             ptr = (_WLAN_CONNECTION_NOTIFICATION_DATA*)ptr2->pData;
-            global::NativeWifiLibrary.NativeWifiClass.WlanReasonCode result = (global::NativeWifiLibrary.NativeWifiClass.WlanReasonCode)(*(int*)((byte*)ptr + 560));
+            WlanReasonCode result = (WlanReasonCode)(*(int*)((byte*)ptr + 560));
             return result;
         }
 
-        public unsafe static global::NativeWifiLibrary.NativeWifiClass.WlanNotificationHNWKCode GetWlanNotificationHNWKCode(IntPtr pWlanNotificationData)
+        public unsafe static WlanNotificationHNWKCode GetWlanNotificationHNWKCode(IntPtr pWlanNotificationData)
         {
             _L2_NOTIFICATION_DATA* ptr = (_L2_NOTIFICATION_DATA*)((void*)pWlanNotificationData);
-            global::NativeWifiLibrary.NativeWifiClass.WlanNotificationHNWKCode result = (global::NativeWifiLibrary.NativeWifiClass.WlanNotificationHNWKCode)(*(int*)((byte*)ptr + 4));
+            WlanNotificationHNWKCode result = (WlanNotificationHNWKCode)ptr->NotificationCode;
             return result;
         }
 
@@ -312,23 +312,23 @@ namespace NativeWifiLibrary
             }
             for (int i = 0; i < 6; i++)
             {
-                arrMACAddress.SetValue((byte)(*((byte*)ptr2 + 12 + i)), i);
+                arrMACAddress[i] = *((byte*)ptr2 + 12 + i);
             }
         }
 
-        public unsafe static global::NativeWifiLibrary.NativeWifiClass.WlanNotificationMSMCode GetWlanNotificationMSMCode(IntPtr pWlanNotificationData)
+        public unsafe static WlanNotificationMSMCode GetWlanNotificationMSMCode(IntPtr pWlanNotificationData)
         {
             _L2_NOTIFICATION_DATA* ptr = (_L2_NOTIFICATION_DATA*)((void*)pWlanNotificationData);
-            global::NativeWifiLibrary.NativeWifiClass.WlanNotificationMSMCode result = (global::NativeWifiLibrary.NativeWifiClass.WlanNotificationMSMCode)(*(int*)((byte*)ptr + 4));
+            WlanNotificationMSMCode result = (WlanNotificationMSMCode)ptr->NotificationCode;
             return result;
         }
 
-        public unsafe static global::NativeWifiLibrary.NativeWifiClass.WlanReasonCode GetWlanNotificationReasonCodeMSM(IntPtr pWlanNotificationData)
+        public unsafe static WlanReasonCode GetWlanNotificationReasonCodeMSM(IntPtr pWlanNotificationData)
         {
             _WLAN_MSM_NOTIFICATION_DATA* ptr;
             _L2_NOTIFICATION_DATA* ptr2 = (_L2_NOTIFICATION_DATA*)((void*)pWlanNotificationData);
             ptr = (_WLAN_MSM_NOTIFICATION_DATA*)ptr2->pData;
-            global::NativeWifiLibrary.NativeWifiClass.WlanReasonCode result = (global::NativeWifiLibrary.NativeWifiClass.WlanReasonCode)(*(int*)((byte*)ptr + 576));
+            WlanReasonCode result = (WlanReasonCode)(*(int*)((byte*)ptr + 576));
             return result;
         }
 
