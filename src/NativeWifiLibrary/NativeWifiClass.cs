@@ -167,9 +167,7 @@ namespace NativeWifiLibrary
         [return: MarshalAs(UnmanagedType.U1)]
         private unsafe bool IsAvailable()
         {
-            bool result;
-            result = (m_pNativeWifi != null);
-            return result;
+            return m_pNativeWifi != null;
         }
 
         private unsafe void ReleaseNative() //destructor
